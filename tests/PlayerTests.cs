@@ -155,6 +155,16 @@ public class PlayerTests
         Assert.DoesNotContain("Entry.initialize", player.End());
     }
 
+    [Fact]
+    public void AnArgumentThatCannotBeParsedIsLoggedAndShownInABox()
+    {
+        var player = new Player(Player.Game(), "/W=x");
+        Player.Key("Error", "Return");
+        var trace = player.End();
+        Assert.Contains("Int32.Parse", trace);
+        Assert.DoesNotContain("Entry.createGameWindow", trace);
+    }
+
     // One line that the player sends to the pipe BAKIN_BENCHMARK.
     static string? Receive()
     {
