@@ -36,6 +36,11 @@ sealed class Player
         process.BeginErrorReadLine();
     }
 
+    string Trace
+    {
+        get { lock (output) return output.ToString(); }
+    }
+
     // A game folder: a project file and the game's settings, these lines after the plain ones.
     public static string Game(params string[] settings)
     {
@@ -45,13 +50,13 @@ sealed class Player
         return folder;
     }
 
-    // Waits for the player to end with this exit code, and gives its whole trace.
-    public string End(int exitCode = 0)
+    // Waits for the player to end with exit code 0, and gives its whole trace.
+    public string End()
     {
-        Assert.True(process.WaitForExit(30000), output.ToString());
+        Assert.True(process.WaitForExit(30000), Trace);
         process.WaitForExit();
-        Assert.Equal(exitCode, process.ExitCode);
-        return output.ToString();
+        Assert.Equal(0, process.ExitCode);
+        return Trace;
     }
 
     // Each line is found in the trace after the one before it.
