@@ -49,7 +49,8 @@ namespace Mellero.Common
 
         public static Stream getFileStream(string path)
         {
-            return file.getFileStream(path);
+            Calls.Trace("Util.getFileStream", path);
+            return File.OpenRead(path);
         }
     }
 

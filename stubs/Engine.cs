@@ -75,7 +75,7 @@ namespace Mellero.Engine
     public static class Graphics
     {
         static bool disableGfxFileErrorMsgBox;
-        static readonly System.Drawing.Font font = new System.Drawing.Font(System.Drawing.FontFamily.GenericMonospace, 14);
+        internal static readonly System.Drawing.Font font = new System.Drawing.Font(System.Drawing.FontFamily.GenericMonospace, 14);
         internal static readonly List<(string text, Vector2 pos, Color color)> drawn = new List<(string, Vector2, Color)>();
 
         public static bool sDisableGfxFileErrorMsgBox

@@ -127,14 +127,13 @@ namespace SharpKmy
                 if (Mellero.Engine.Graphics.drawn.Count > 0)
                 {
                     using (var graphics = window.CreateGraphics())
-                    using (var font = new Font(FontFamily.GenericMonospace, 14))
                     {
                         graphics.Clear(Color.Black);
                         foreach (var text in Mellero.Engine.Graphics.drawn)
                         {
                             using (var brush = new SolidBrush(Color.FromArgb(text.color.A, text.color.R, text.color.G, text.color.B)))
                             {
-                                graphics.DrawString(text.text, font, brush, text.pos.X, text.pos.Y);
+                                graphics.DrawString(text.text, Mellero.Engine.Graphics.font, brush, text.pos.X, text.pos.Y);
                             }
                         }
                     }

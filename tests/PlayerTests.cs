@@ -96,10 +96,7 @@ public class PlayerTests
     [Fact]
     public void BuildsAndLoadsTheGamesBattleScript()
     {
-        var game = Player.Game();
-        Directory.CreateDirectory(Path.Combine(game, "battlescript"));
-        File.WriteAllText(Path.Combine(game, "battlescript/BattlePluginDef.cs"), BattleScript);
-        var player = new Player(game);
+        var player = new Player(GameWithScript(BattleScript));
         Player.Close("Test Game");
         var trace = player.End();
         Player.InOrder(trace, "バトルプラグインビルド開始", "BattleSequenceManagerBase.version(3)", "SetFactory called", "バトルプラグインビルド終了", "Entry.run(True)");
@@ -109,10 +106,7 @@ public class PlayerTests
     [Fact]
     public void AScriptWithoutThePluginClassFallsBackToTheBuiltInPlugin()
     {
-        var game = Player.Game();
-        Directory.CreateDirectory(Path.Combine(game, "battlescript"));
-        File.WriteAllText(Path.Combine(game, "battlescript/BattlePluginDef.cs"), BattleScript.Replace("Mellero.Battle", "Other"));
-        var player = new Player(game);
+        var player = new Player(GameWithScript(BattleScript.Replace("Mellero.Battle", "Other")));
         Player.Close("Test Game");
         Player.InOrder(player.End(), "Missing Mellero.Battle.BattlePluginDef", "Built-in battle plugin loaded", "Entry.run(True)");
     }
@@ -120,10 +114,7 @@ public class PlayerTests
     [Fact]
     public void AScriptThatDoesNotCompileWarnsAndFallsBackToTheBuiltInPlugin()
     {
-        var game = Player.Game();
-        Directory.CreateDirectory(Path.Combine(game, "battlescript"));
-        File.WriteAllText(Path.Combine(game, "battlescript/BattlePluginDef.cs"), BattleScript.Replace("{ public const", "public const"));
-        var player = new Player(game);
+        var player = new Player(GameWithScript(BattleScript.Replace("{ public const", "public const")));
         Player.Key("Warning", "Return");
         Player.Close("Test Game");
         Player.InOrder(player.End(), "error CS", "バトルプラグインビルド終了", "Built-in battle plugin loaded", "Entry.run(True)");
@@ -163,6 +154,15 @@ public class PlayerTests
         var trace = player.End();
         Assert.Contains("Int32.Parse", trace);
         Assert.DoesNotContain("Entry.createGameWindow", trace);
+    }
+
+    // A game folder whose battle script is this text.
+    static string GameWithScript(string script)
+    {
+        var game = Player.Game();
+        Directory.CreateDirectory(Path.Combine(game, "battlescript"));
+        File.WriteAllText(Path.Combine(game, "battlescript/BattlePluginDef.cs"), script);
+        return game;
     }
 
     // One line that the player sends to the pipe BAKIN_BENCHMARK.
