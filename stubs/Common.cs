@@ -107,6 +107,11 @@ namespace Mellero.Common
         public static string getRomFileName(FileType type, Type romType)
         {
             Calls.Trace("Catalog.getRomFileName", type, romType.Name);
+            return romFileName(romType);
+        }
+
+        static string romFileName(Type romType)
+        {
             return romType.Name + ".txt";
         }
 
@@ -131,7 +136,7 @@ namespace Mellero.Common
         public void load()
         {
             Calls.Trace("Catalog.load");
-            using (var stream = File.OpenRead(typeof(GameSettings).Name + ".txt"))
+            using (var stream = File.OpenRead(romFileName(typeof(GameSettings))))
             {
                 read(stream);
             }
