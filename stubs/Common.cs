@@ -169,12 +169,7 @@ namespace Mellero.Common
 
 namespace Mellero.Common.Rom
 {
-    public class RomItem
-    {
-        public string name = "";
-    }
-
-    public class GameSettings : RomItem
+    public class GameSettings
     {
         public class BattleLayout
         {
@@ -204,6 +199,7 @@ namespace Mellero.Common.Rom
             public Windows windows = new Windows();
         }
 
+        public string name = "";
         public int screenWidth = 960;
         public int screenHeight = 540;
         public bool visibleVirtualPad;

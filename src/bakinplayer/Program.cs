@@ -354,7 +354,7 @@ namespace Mellero.Player
                         gameSettings.meta.templateProject = false;
                     }
 
-                    SharpKmy.Entry.setWindowTitle(((RomItem)gameSettings).name);
+                    SharpKmy.Entry.setWindowTitle(gameSettings.name);
                 }
 
                 SharpKmy.Entry.setHookMenuEvent();
@@ -363,18 +363,18 @@ namespace Mellero.Player
 
                 int width = catalog.getGameSettings().screenWidth;
                 int height = catalog.getGameSettings().screenHeight;
-                float aspect = (float)width / (float)height;
+                float aspect = (float)width / height;
 
                 if (width > Screen.PrimaryScreen.Bounds.Width - 4)
                 {
                     width = Screen.PrimaryScreen.Bounds.Width - 4;
-                    height = (int)((float)width / aspect);
+                    height = (int)(width / aspect);
                 }
 
                 if (height > Screen.PrimaryScreen.Bounds.Height - 80)
                 {
                     height = Screen.PrimaryScreen.Bounds.Height - 80;
-                    width = (int)((float)height * aspect);
+                    width = (int)(height * aspect);
                 }
 
                 var mainWindowHandle = SharpKmy.Entry.createGameWindow(launcherWidth, launcherHeight, width, height, language == "en");
@@ -597,7 +597,7 @@ namespace Mellero.Player
                         // vr終了
                         Func.Exit();
                     }
-                    ((Task)gmain).Release();
+                    gmain.Release();
 
                     if(benchTask != null)
                     {
