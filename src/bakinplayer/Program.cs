@@ -274,8 +274,7 @@ namespace Mellero.Player
 
                 Thread.CurrentThread.CurrentUICulture = new CultureInfo(language, false);
 
-                var dotnetIsInstalled = isDotNet45Over();
-                if (dotnetIsInstalled == false)
+                if (!isDotNet45Over())
                 {
                     MessageBox.Show(Resources.str_Error_DotNetError, Resources.str_Error,
                         MessageBoxButtons.OK, MessageBoxIcon.Error);
@@ -479,9 +478,9 @@ namespace Mellero.Player
                     {
                         if (Mellero.Common.Util.file.exists("icon.png"))
                         {
-                            System.Drawing.Image rawImage = new System.Drawing.Bitmap(Mellero.Common.Util.file.getFileStream("icon.png"));
+                            System.Drawing.Bitmap rawImage = new System.Drawing.Bitmap(Mellero.Common.Util.file.getFileStream("icon.png"));
 
-                            IntPtr iconPtr = ((System.Drawing.Bitmap)rawImage).GetHicon();
+                            IntPtr iconPtr = rawImage.GetHicon();
                             SharpKmy.Entry.setWindowIcon((int)iconPtr);
                         }
                     }
